@@ -8,12 +8,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Navigation;
-using FLCommon;
 using Dortetia.Theorie.Loader;
 using Dortetia.Theorie.Search;
 using Dortetia.Theorie.ViewModel;
 using Dortetia.Theorie.XmlTemplate;
-using Dortetia.ViewModel;
 
 namespace Dortetia.Theorie.Controls
 {
@@ -292,6 +290,22 @@ namespace Dortetia.Theorie.Controls
             // Clearing this flag enables the search command again.
             IsSearching = false;
             MessageBox.Show("Suche beendet mit " + e.HitCount.ToString() + " Treffern");
+        }
+
+        private void comboBuecher_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The search entry shows the search panel in place of the chapter tree.
+            var buch = comboBuecher.SelectedItem as BuchViewModel;
+            if (buch != null && buch.Value == SearchValue)
+            {
+                gridSearch.Visibility = Visibility.Visible;
+                treeKapitel.Visibility = Visibility.Collapsed;
+            }
+            else
+            {
+                gridSearch.Visibility = Visibility.Collapsed;
+                treeKapitel.Visibility = Visibility.Visible;
+            }
         }
 
         private void lvSearchResult_SelectionChanged(object sender, SelectionChangedEventArgs e)

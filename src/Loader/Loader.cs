@@ -50,12 +50,11 @@ namespace Dortetia.Theorie.Loader
                                 {
                                     int endIndex = fileInfoCopy.IndexOf("\"", searchIndex, StringComparison.InvariantCultureIgnoreCase);
                                     if (endIndex < 0)
-                                        endIndex = fileInfoCopy.Length - 1;
+                                        endIndex = fileInfoCopy.Length;
                                     
                                     // Cut from the original line so keywords keep their case,
                                     // while positions were found in the lower-cased copy of equal
-                                    // length. With no closing quote the last character of the line
-                                    // is dropped.
+                                    // length. With no closing quote the rest of the line is kept.
                                     var keywordString = fileInfo.Substring(searchIndex, endIndex - searchIndex);
                                     keywordList.AddRange(keywordString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
@@ -111,16 +110,17 @@ namespace Dortetia.Theorie.Loader
                 }
 
                 // already in list?
+                var isListed = false;
                 foreach (var kapitelObject in kapitelList)
                 {
                     // An entry with the same title and source is already listed for this keyword.
-                    // The method then returns at once, so later keywords of this chapter are not
-                    // recorded either.
+                    // Only this keyword is skipped; later keywords of this chapter are still recorded.
                     if (kapitelObject.TitleText == a_kapitel.TitleText && kapitelObject.Source == a_kapitel.Source)
-                        return;
+                        isListed = true;
                 }
 
-                kapitelList.Add(a_kapitel);
+                if (!isListed)
+                    kapitelList.Add(a_kapitel);
             }
         }
 
