@@ -81,15 +81,15 @@ namespace Dortetia.Theorie.Tests
         {
             var worker = new SearchWorker();
             worker.SetSearchRoot(CreateBuecherliste("<a title=\"Ohm\">Widerstand</a>", null));
-            var hits = 0;
+            var events = new List<string>();
             var completed = new ManualResetEventSlim();
-            worker.NewSearchResult += (s, e) => hits++;
-            worker.SearchCompleted += (s, e) => { hits += 100 * (e.HitCount + 1); completed.Set(); };
+            worker.NewSearchResult += (s, e) => events.Add(e.Item.Kapitel.KapitelNumber);
+            worker.SearchCompleted += (s, e) => { events.Add("done " + e.HitCount); completed.Set(); };
 
             worker.Start(new SearchRequest("Ohm"));
 
             Assert.True(completed.Wait(10000));
-            Assert.Equal(100, hits);
+            Assert.Equal(new[] { "done 0" }, events);
         }
     }
 }
