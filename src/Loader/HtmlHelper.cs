@@ -31,21 +31,30 @@ namespace Dortetia.Theorie.Loader
         /// </summary>
         public static string ConvertLinkSource(string a_link, bool a_isBrowserCompatibility)
         {
-            Uri uri;
-            if (Uri.TryCreate(a_link, UriKind.Absolute, out uri) && !uri.IsFile)
+            if (IsWebAddress(a_link))
                 return a_link;
 
-            var path = a_link;
-            var anchor = string.Empty;
-            var anchorIndex = a_link.IndexOf('#');
-            if (anchorIndex >= 0)
-            {
-                path = a_link.Substring(0, anchorIndex);
-                anchor = a_link.Substring(anchorIndex);
-            }
-
+            var path = GetFilePath(a_link);
             var fileUri = new Uri(path).AbsoluteUri;
-            return a_isBrowserCompatibility ? fileUri : fileUri + anchor;
+            return a_isBrowserCompatibility ? fileUri : fileUri + a_link.Substring(path.Length);
+        }
+
+        /// <summary>
+        /// True for an absolute address that is not a local file.
+        /// </summary>
+        public static bool IsWebAddress(string a_link)
+        {
+            Uri uri;
+            return Uri.TryCreate(a_link, UriKind.Absolute, out uri) && !uri.IsFile;
+        }
+
+        /// <summary>
+        /// The page file of a local link, without its anchor.
+        /// </summary>
+        public static string GetFilePath(string a_link)
+        {
+            var anchorIndex = a_link.IndexOf('#');
+            return anchorIndex >= 0 ? a_link.Substring(0, anchorIndex) : a_link;
         }
     }
 }

@@ -11,8 +11,7 @@ namespace Dortetia.Theorie.Loader
         /// </summary>
         public static string CompleteUri(string a_basePath, string a_href)
         {
-            Uri uri;
-            if ((Uri.TryCreate(a_href, UriKind.Absolute, out uri) && !uri.IsFile) || Path.IsPathRooted(a_href))
+            if (HtmlHelper.IsWebAddress(a_href) || Path.IsPathRooted(a_href))
                 return a_href;
 
             return Path.GetFullPath(Path.Combine(a_basePath, a_href));

@@ -57,12 +57,9 @@ namespace Dortetia.Theorie.Search
 
         private static bool PageContains(string a_source, string a_searchText)
         {
-            var anchorIndex = a_source.IndexOf('#');
-            var file = anchorIndex >= 0 ? a_source.Substring(0, anchorIndex) : a_source;
-
             try
             {
-                var text = HtmlHelper.ReplaceUmlauteBack(TagRegex.Replace(File.ReadAllText(file), string.Empty));
+                var text = HtmlHelper.ReplaceUmlauteBack(TagRegex.Replace(File.ReadAllText(HtmlHelper.GetFilePath(a_source)), string.Empty));
                 return text.IndexOf(a_searchText, StringComparison.OrdinalIgnoreCase) >= 0;
             }
             catch (Exception)
