@@ -473,11 +473,9 @@ namespace Dortetia.Theorie.Controls
         }
         void ZoomIn_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            // The check happens before the step, so the level can go one step past the limit:
-            // starting at 1.0 and adding 0.2 each time, floating-point sums can end just above or
-            // below 4.0. Zoom out likewise can end near 0.4 rather than stopping at 0.6.
+            // Floating-point sums of 0.2 can land just off the limit, so each step is capped at it.
             if (_zoomLevel < ZoomMax)
-                _zoomLevel += 0.2;
+                _zoomLevel = Math.Min(ZoomMax, _zoomLevel + 0.2);
 
             this.RefreshZoomLevel();
         }
@@ -489,7 +487,7 @@ namespace Dortetia.Theorie.Controls
         void ZoomOut_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             if (_zoomLevel > ZoomMin)
-                _zoomLevel -= 0.2;
+                _zoomLevel = Math.Max(ZoomMin, _zoomLevel - 0.2);
 
             this.RefreshZoomLevel();
         }
@@ -590,8 +588,9 @@ namespace Dortetia.Theorie.Controls
 
         private void treeKapitel_Collapsed(object sender, RoutedEventArgs e)
         {
-            // Only the selected item is marked collapsed, whatever node was actually toggled.
-            var item = this.treeKapitel.SelectedItem as KapitelViewModel;
+            // The toggled node is the one whose expander button raised the event.
+            var toggle = e.OriginalSource as FrameworkElement;
+            var item = toggle != null ? toggle.DataContext as KapitelViewModel : null;
             if (item != null)
             {
                 item.IsExpanded = false;

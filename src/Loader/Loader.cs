@@ -59,10 +59,6 @@ namespace Dortetia.Theorie.Loader
                                     keywordList.AddRange(keywordString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
 
-                                // stop reading at the end of the head section
-                                if (fileInfoCopy.Contains("</head>"))
-                                    break;
-
                                 // remove empty entries
                                 for (int i = keywordList.Count - 1; i >= 0; i--)
                                 {
@@ -70,6 +66,10 @@ namespace Dortetia.Theorie.Loader
                                     if (keywordList[i].Length == 0)
                                         keywordList.RemoveAt(i);
                                 }
+
+                                // stop reading at the end of the head section
+                                if (fileInfoCopy.Contains("</head>"))
+                                    break;
                                 
                             }
                         }
