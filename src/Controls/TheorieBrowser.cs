@@ -24,7 +24,7 @@ namespace Dortetia.Theorie.Controls
 
         public const string StartFile = "StartPage.html";
         public const string TheorielistenFile = "theorieliste.xml";
-        private ObservableCollection<KapitelViewModel> m_serchResultCollection = new ObservableCollection<KapitelViewModel>();
+        private ObservableCollection<KapitelViewModel> m_searchResultCollection = new ObservableCollection<KapitelViewModel>();
 
         private SearchWorker m_searchWorker;
 
@@ -282,7 +282,7 @@ namespace Dortetia.Theorie.Controls
         {
             // Results are added as the worker reports them, so the list view fills during the
             // search.
-            m_serchResultCollection.Add(e.Item);
+            m_searchResultCollection.Add(e.Item);
         }
 
         private void m_searchWorker_SearchCompleted(object sender, SearchCompletedEventArgs e)
@@ -530,8 +530,8 @@ namespace Dortetia.Theorie.Controls
             this.AddWordToLastSearchWordList(text);
             // Clears the results of any previous search before the list view is bound to the
             // shared collection again.
-            m_serchResultCollection.Clear();
-            lvSearchResult.ItemsSource = m_serchResultCollection;
+            m_searchResultCollection.Clear();
+            lvSearchResult.ItemsSource = m_searchResultCollection;
             IsSearching = true;
             SearchRequest request = new SearchRequest(text);
             m_searchWorker.Start(request);
