@@ -27,10 +27,10 @@ namespace Dortetia.Theorie.Loader
                     {
                         while (!sr.EndOfStream)
                         {
-                            var fileInfo = sr.ReadLine();
-                            if (!string.IsNullOrEmpty(fileInfo))
+                            var fileLine = sr.ReadLine();
+                            if (!string.IsNullOrEmpty(fileLine))
                             {
-                                var fileInfoCopy = fileInfo.ToLower();
+                                var fileLineCopy = fileLine.ToLower();
                                 var searchIndex = 0;
 
                                 // search subsequence in each line
@@ -39,7 +39,7 @@ namespace Dortetia.Theorie.Loader
                                     // The parts of the meta tag are found in order, each after the
                                     // end of the previous one, so spaces or other attributes may
                                     // sit between them but the order must hold.
-                                    searchIndex = fileInfoCopy.IndexOf(subSequence, searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                                    searchIndex = fileLineCopy.IndexOf(subSequence, searchIndex, StringComparison.InvariantCultureIgnoreCase);
                                     if (searchIndex < 0)
                                         break;
                                     searchIndex += subSequence.Length;
@@ -48,14 +48,14 @@ namespace Dortetia.Theorie.Loader
                                 // keywords found
                                 if (searchIndex >= 0)
                                 {
-                                    int endIndex = fileInfoCopy.IndexOf("\"", searchIndex, StringComparison.InvariantCultureIgnoreCase);
+                                    int endIndex = fileLineCopy.IndexOf("\"", searchIndex, StringComparison.InvariantCultureIgnoreCase);
                                     if (endIndex < 0)
-                                        endIndex = fileInfoCopy.Length;
+                                        endIndex = fileLineCopy.Length;
                                     
                                     // Cut from the original line so keywords keep their case,
                                     // while positions were found in the lower-cased copy of equal
                                     // length. With no closing quote the rest of the line is kept.
-                                    var keywordString = fileInfo.Substring(searchIndex, endIndex - searchIndex);
+                                    var keywordString = fileLine.Substring(searchIndex, endIndex - searchIndex);
                                     keywordList.AddRange(keywordString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
                                 }
 
@@ -68,7 +68,7 @@ namespace Dortetia.Theorie.Loader
                                 }
 
                                 // stop reading at the end of the head section
-                                if (fileInfoCopy.Contains("</head>"))
+                                if (fileLineCopy.Contains("</head>"))
                                     break;
                                 
                             }
