@@ -372,10 +372,10 @@ namespace Dortetia.Theorie.Controls
         {
             if (this.IsTreeViewVisible)
             {
-                var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-                if (ctl != null)
+                var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+                if (selectedKapitel != null)
                 {
-                    var previous = ctl.FindPrev();
+                    var previous = selectedKapitel.FindPrev();
                     // Moving to a book node is not offered, so the first chapter of a book has no
                     // previous page. Execute does not repeat this check.
                     if (previous != null && (previous is BuchViewModel) == false)
@@ -390,10 +390,10 @@ namespace Dortetia.Theorie.Controls
         {
             if (this.IsTreeViewVisible)
             {
-                var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-                if (ctl != null)
+                var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+                if (selectedKapitel != null)
                 {
-                    var previous = ctl.FindPrev();
+                    var previous = selectedKapitel.FindPrev();
                     if (previous != null)
                         previous.IsSelected = true;
                 }
@@ -406,10 +406,10 @@ namespace Dortetia.Theorie.Controls
         {
             if (this.IsTreeViewVisible)
             {
-                var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-                if (ctl != null)
+                var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+                if (selectedKapitel != null)
                 {
-                    var next = ctl.FindNext();
+                    var next = selectedKapitel.FindNext();
                     if (next != null)
                         e.CanExecute = true;
                 }
@@ -422,10 +422,10 @@ namespace Dortetia.Theorie.Controls
         {
             if (this.IsTreeViewVisible)
             {
-                var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-                if (ctl != null)
+                var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+                if (selectedKapitel != null)
                 {
-                    var next = ctl.FindNext();
+                    var next = selectedKapitel.FindNext();
                     if (next != null)
                         next.IsSelected = true;
                 }
@@ -438,10 +438,10 @@ namespace Dortetia.Theorie.Controls
         {
             if(this.IsTreeViewVisible)
             {
-                var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-                if (ctl != null)
+                var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+                if (selectedKapitel != null)
                 {
-                    var parent = ctl.Parent;
+                    var parent = selectedKapitel.Parent;
                     // The parent command is enabled only for nested chapters, and never while the
                     // search list is showing.
                     if (parent != null && (parent is BuchViewModel) == false)
@@ -454,10 +454,10 @@ namespace Dortetia.Theorie.Controls
 
         private void GoToPage_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var ctl = this.treeKapitel.SelectedValue as KapitelViewModel;
-            if (ctl != null)
+            var selectedKapitel = this.treeKapitel.SelectedValue as KapitelViewModel;
+            if (selectedKapitel != null)
             {
-                var parent = ctl.Parent;
+                var parent = selectedKapitel.Parent;
                 if (parent != null)
                     parent.IsSelected = true;
             }

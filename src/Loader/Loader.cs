@@ -481,12 +481,11 @@ namespace Dortetia.Theorie.Loader
             {
                 foreach (XmlAttribute attribute in node.Attributes)
                 {
-                    //helper variable to parse string into bool
-                    bool helper;
+                    bool hideFulltextSearch;
                     // Values that are not "true" or "false" leave the setting unchanged.
-                    if (attribute.Name == "HideFulltextSearch" && bool.TryParse(attribute.Value, out helper))
+                    if (attribute.Name == "HideFulltextSearch" && bool.TryParse(attribute.Value, out hideFulltextSearch))
                     {
-                        buecherliste.HideFulltextSearch = helper;
+                        buecherliste.HideFulltextSearch = hideFulltextSearch;
                     }
                 }
             }
