@@ -223,8 +223,7 @@ namespace Dortetia.Theorie.Controls
                         // Auto overviews have no file; their HTML is generated and loaded as a
                         // string.
                         case eKapitelType.AutoOverview:
-                            string html = kapitel.GetHtmlSource();
-                            browser.NavigateToString(html);
+                            browser.NavigateToString(kapitel.GetHtmlSource());
                             break;
                         default:
                             this.SetBrowserSource(kapitel.Source);
